@@ -20,6 +20,7 @@ namespace KEd3pacoBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [OperationContract(Action = "http://kactus/IKEd3pacoWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKEd3pacoWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [OperationContract(Action = "http://kactus/IKEd3pacoWCF/AS_GetParams", ReplyAction = "http://kactus/IKEd3pacoWCF/AS_GetParamsResponse")]
