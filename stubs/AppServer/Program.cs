@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using KEd3pacoBD.ServiceReference;
 
@@ -30,6 +32,8 @@ namespace AppServer
             }
 
             host.Open();
+            foreach (ChannelDispatcher despachador in host.ChannelDispatchers)
+                despachador.ErrorHandlers.Add(new FallaRelacionada());
             Console.WriteLine("AppServer escuchando en " + endpoint.Address.Uri);
             Thread.Sleep(Timeout.Infinite);
         }
@@ -48,6 +52,25 @@ namespace AppServer
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
+        }
+    }
+
+    /// <summary>
+    /// Mono's WCF sends a fault without RelatesTo, which a .NET client cannot match to its request,
+    /// and it cannot write a fault code without a name: each fault is built here instead.
+    /// </summary>
+    class FallaRelacionada : IErrorHandler
+    {
+        public bool HandleError(Exception error)
+        {
+            return true;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message),
+                "http://www.w3.org/2005/08/addressing/soap/fault");
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
     }
 }
