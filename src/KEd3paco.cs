@@ -54,9 +54,8 @@ namespace KEd3pacoBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // The replayed login reports communication failures as 0, so only a result of 1 raises
-            // here. A reconnect whose login fails on the network therefore goes straight to the
-            // retried call.
+            // The replayed login reports communication failures as 1 too, so a reconnect whose login
+            // fails stops here.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -334,7 +333,7 @@ namespace KEd3pacoBD
         }
 
         /// <summary>
-        /// It returns the service result. On a network error or timeout it returns 0 with the
+        /// It returns the service result. On a network error or timeout it returns 1 with the
         /// message in p_txtError instead of throwing, and sets p_data_out to the integer 0, not an
         /// array.
         /// </summary>
@@ -366,13 +365,13 @@ namespace KEd3pacoBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -701,7 +700,7 @@ namespace KEd3pacoBD
 
 
         /// <summary>
-        /// Procesar mirrors ProgramLogin: network errors and timeouts return 0 with the message and
+        /// Procesar mirrors ProgramLogin: network errors and timeouts return 1 with the message and
         /// a pDataOut of 0, and are not retried.
         /// </summary>
         public int Procesar(object pDataIn, out object pDataOut, out string pStError)
@@ -725,13 +724,13 @@ namespace KEd3pacoBD
             {
                 pDataOut = 0;
                 pStError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 pDataOut = 0;
                 pStError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

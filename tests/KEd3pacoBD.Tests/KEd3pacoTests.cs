@@ -216,9 +216,12 @@ namespace KEd3pacoBD.Tests
             Assert.Contains("tiempo de inactividad", ex.Message);
 
             servidor.Dispose();
-            Assert.Equal(0, ed3paco.Procesar(new object[] { "select 1" }, out datos, out error));
+            Assert.Equal(1, ed3paco.Procesar(new object[] { "select 1" }, out datos, out error));
             Assert.Equal(0, datos);
             Assert.NotEmpty(error);
+            Assert.Equal(1, ed3paco.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
+            // The reconnect stops where its replayed login fails.
+            Assert.Throws<COMException>(() => ed3paco.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
         }
 
         [Fact]
