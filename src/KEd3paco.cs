@@ -76,9 +76,9 @@ namespace KEd3pacoBD
 
 
         /// <summary>
-        /// It retries once after a communication error or timeout. The retry is not guarded, so a
-        /// second failure reaches COM as a raw .NET exception. The retried update may already have
-        /// been applied on the server.
+        /// It retries once after a communication error. The retry is not guarded, so a second
+        /// failure reaches COM as a raw .NET exception. A timeout is not retried, since the server
+        /// may already have applied the update.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -106,15 +106,9 @@ namespace KEd3pacoBD
 
                 return obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (obj == null) return DBNull.Value;
-
-                return obj;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -595,8 +589,9 @@ namespace KEd3pacoBD
         /// <returns>Integer 1 ó 0</returns>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            // A communication error or timeout triggers one reconnect and retry. The input is cast
-            // again in each handler because the try-block locals are out of scope there.
+            // A communication error triggers one reconnect and retry. The input is cast again in the
+            // handler because the try-block locals are out of scope there. A timeout is not retried,
+            // since the server may already have executed the statement.
             try
             {
                 object[] pData = (object[])pDataIN;
@@ -625,18 +620,9 @@ namespace KEd3pacoBD
 
                 return resul;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] pData = (object[])pDataIN;
-                object[] pDatOUT;
-
-                int resul = com.EjecutarSQL(pData, out pDatOUT, out pStError);
-
-                pDataOUT = pDatOUT;
-
-                return resul;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KEd3pacoBD.Tests
@@ -222,6 +224,36 @@ namespace KEd3pacoBD.Tests
             Assert.Equal(1, ed3paco.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
             // The reconnect stops where its replayed login fails.
             Assert.Throws<COMException>(() => ed3paco.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+        }
+
+        /// <summary>
+        /// Makes the library's channel wait one second for a reply.
+        /// </summary>
+        static void AcortarEspera(KEd3paco ed3paco)
+        {
+            ((IContextChannel)typeof(KEd3paco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ed3paco))
+                .OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLaSentenciaNiLaActualizacion()
+        {
+            using (Servidor servidor = new Servidor())
+            {
+                // Both connect first: Mono's listener loses a connection made while a timed-out session's call still runs.
+                KEd3paco sentencia = servidor.Conectar(), actualizacion = servidor.Conectar();
+                // Each insert into LENTA takes the server some seconds, and is applied after the wait has timed out.
+                sentencia.EjecutarSQL(new object[] { "create table LENTA(A, B)" }, out datos, out error);
+                sentencia.EjecutarSQL(new object[] { "create trigger LENTO before insert on LENTA begin select count(*) from "
+                    + "(with recursive c(x) as (select 1 union all select x + 1 from c where x < 10000000) select x from c); end" }, out datos, out error);
+                AcortarEspera(sentencia);
+                AcortarEspera(actualizacion);
+
+                Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => sentencia.EjecutarSQL(new object[] { "insert into LENTA values (1, 'a')" }, out datos, out error)).Message);
+                int cuenta;
+                object dueno = null;
+                Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => actualizacion.AS_ApplyUpdates("LENTA", new object[] { new object[] { 2, "b" } }, -1, out cuenta, ref dueno)).Message);
+            }
         }
 
         [Fact]
