@@ -63,13 +63,15 @@ namespace KEd3pacoBD
         }
 
         /// <summary>
-        /// Each call opens a new channel and drops the old one without closing it. Under
-        /// SessionMode.Required, this also starts a new server session.
+        /// Each call aborts the old channel and opens a new one. Under SessionMode.Required, this
+        /// also starts a new server session.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null) ((ICommunicationObject)com).Abort();
 
             com = new ServiceWrapper<IKEd3pacoWCF>(valueA, valueB).Channel;
         }
@@ -738,8 +740,7 @@ namespace KEd3pacoBD
         /// </summary>
         public void Dispose()
         {
-            // A faulted channel has to be aborted, because Close on it would throw. Only channels
-            // replaced by a reconnect are left open.
+            // A faulted channel has to be aborted, because Close on it would throw.
             if (com != null)
             {
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
