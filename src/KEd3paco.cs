@@ -35,7 +35,7 @@ namespace KEd3pacoBD
         /// The endpoint values are kept for the same reason, so a reconnect can recreate the
         /// channel without the caller.
         /// </summary>
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_servidor, g_puerto;
 
         /// <summary>
         /// User-facing Spanish text appended to timeout and communication errors. It tells the user
@@ -53,7 +53,7 @@ namespace KEd3pacoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // The replayed login reports communication failures as 1 too, so a reconnect whose login
             // fails stops here.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -66,14 +66,14 @@ namespace KEd3pacoBD
         /// Each call aborts the old channel and opens a new one. Under SessionMode.Required, this
         /// also starts a new server session.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
             if (com != null) ((ICommunicationObject)com).Abort();
 
-            com = new ServiceWrapper<IKEd3pacoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKEd3pacoWCF>(pStServidor, pStPuerto).Channel;
         }
 
 

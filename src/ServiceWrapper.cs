@@ -17,12 +17,12 @@ namespace KactusDiscovery
         /// <summary>
         /// Crea el canal hacia el servidor de aplicaciones.
         /// </summary>
-        /// <param name="valueA">Nombre del servidor</param>
-        /// <param name="valueB">Puerto del servidor</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="pStServidor">Nombre del servidor</param>
+        /// <param name="pStPuerto">Puerto del servidor</param>
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name));
 
             Channel = factory.CreateChannel();
         }
