@@ -1,8 +1,6 @@
 using System;
-using System.ComponentModel.Design;
 using System.Linq;
 using System.Runtime.InteropServices;
-using KEd3pacoBD;
 using System.ServiceModel;
 using KactusDiscovery;
 using KEd3pacoBD.ServiceReference;
@@ -129,9 +127,7 @@ namespace KEd3pacoBD
 
             object[] pParams;
 
-            // The DBNull test is redundant after the earlier substitution, but it keeps DBNull
-            // from ever reaching the cast.
-            if (Params is object[] && Params is DBNull == false)
+            if (Params is object[])
                 pParams = (object[])Params;
             else
             {
@@ -530,9 +526,7 @@ namespace KEd3pacoBD
             {
                 object[] pData = (object[])pDataIN;
 
-                int a = com.GenerarRMT(pData);
-
-                return a;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException ex)
             {
